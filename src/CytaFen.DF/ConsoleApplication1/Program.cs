@@ -24,8 +24,7 @@ class Program
                 {
                     x509Certificate2 = collection[0];
                     ASCIIEncoding byteConverter = new ASCIIEncoding();
-                    RSACryptoServiceProvider rsac = new RSACryptoServiceProvider();
-                    rsac = x509Certificate2.PrivateKey as RSACryptoServiceProvider;
+                    RSACryptoServiceProvider rsac = x509Certificate2.PrivateKey as RSACryptoServiceProvider;
                     byte[] clearBytes = byteConverter.GetBytes(xml);
                     RSAPKCS1SignatureFormatter SignatureFormatter = new RSAPKCS1SignatureFormatter(rsac);
                     SHA1CryptoServiceProvider sha = new SHA1CryptoServiceProvider();
